@@ -1050,7 +1050,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
 
     /// <summary>
     /// Subscribes the handlers only when isLoaded is clear. OnLoading sets it after subscribing the
-    /// two text handlers, and detaching clears it, so a later attach subscribes again without
+    /// three handlers, and detaching clears it, so a later attach subscribes again without
     /// duplicates.
     /// </summary>
     protected override void OnAttachedToWindow()
@@ -1401,6 +1401,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
         this.SetOnTouchListener(this);
         TextChanged += MaskedEdit_TextChanged;
         BeforeTextChanged += MaskedEditText_BeforeTextChanged;
+        KeyPress += MaskedEditText_KeyPress;
         maskHelper = new MaskHelper(this);
         if (Typeface != null)
         {
@@ -1708,7 +1709,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
     {
         if (!string.IsNullOrEmpty(Mask))
         {
-            if (ControlInputType == InputType.PhoneNumeric)
+            if (ControlInputType == SolmeTix.InputType.PhoneNumeric)
             {
                 SmartPhonePaste(clipboardText);
             }

@@ -1,0 +1,8 @@
+namespace SolmeTix.MaskedEdit
+{
+	public enum ClearButtonVisibilityMode
+	{
+		Never,
+		WhileEditing
+	}
+}

@@ -1,0 +1,4 @@
+namespace SolmeTix.MaskedEdit
+{
+	public delegate void MaskInputRejectedEventHandler(object sender, MaskInputRejectedEventArgs e);
+}

@@ -1,0 +1,14 @@
+namespace SolmeTix.MaskedEdit
+{
+	/// <summary>
+	/// Why a typed character was refused.
+	/// </summary>
+	public enum MaskedTextResultHint
+	{
+		DigitExpected,
+		LetterExpected,
+		AlphanumericCharacterExpected,
+		SignedDigitExpected,
+		UnavailableEditPosition
+	}
+}

@@ -1,0 +1,4 @@
+namespace SolmeTix.MaskedEdit
+{
+	public delegate void ValueChangedEventHandler(object sender, ValueChangedEventArgs e);
+}

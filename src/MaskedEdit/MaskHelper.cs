@@ -43,8 +43,8 @@ namespace SolmeTix.MaskedEdit
 				i = _view.MaskType == MaskType.Regex ? ParseRegex(mask, i, elements) : ParseStandard(mask, i, elements);
 			}
 
-			_view.DisplayText = Render(false);
 			ResetMaskProperties();
+			_view.DisplayText = Render(false);
 			SetTextFromValue();
 		}
 
@@ -216,7 +216,8 @@ namespace SolmeTix.MaskedEdit
 
 		/// <summary>
 		/// Puts the typed character at the caret. A character equal to the literal at the caret
-		/// steps over it; other literals are stepped over when skipLiterals is set. After the
+		/// steps over it, and so does one equal to the literal just passed; other literals are
+		/// stepped over when skipLiterals is set. After the
 		/// character, moveOverLiterals takes the caret past the literals that follow.
 		/// </summary>
 		public bool MatchWithMask(char c, bool skipLiterals, bool moveOverLiterals)
@@ -248,6 +249,9 @@ namespace SolmeTix.MaskedEdit
 				position++;
 			}
 
+			// The caret may already have moved past the literal that the character stands for.
+			if (skipLiterals && position > 0 && elements[position - 1].IsLiteral == true && elements[position - 1].MaskData == c.ToString())
+				return true;
 			if (position >= elements.Count || !Accepts(elements[position], c))
 				return false;
 
@@ -511,6 +515,7 @@ namespace SolmeTix.MaskedEdit
 			var mask = _view.Mask ?? string.Empty;
 			for (int i = 0; i < mask.Length; i++)
 				i = _view.MaskType == MaskType.Regex ? ParseRegex(mask, i, elements) : ParseStandard(mask, i, elements);
+			ResetMaskProperties();
 			_view.DisplayText = Render(false);
 			foreach (var (element, data) in elements.Where(x => x.IsLiteral != true).Zip(entered))
 				element.MaskData = data;

@@ -35,6 +35,15 @@ namespace SolmeTix.MaskedEdit
 
 		public void OnMaskChanged()
 		{
+			ParseMask();
+			SetTextFromValue();
+		}
+
+		/// <summary>
+		/// Rebuilds the positions from the mask, all showing the prompt, and the empty layout from them.
+		/// </summary>
+		private void ParseMask()
+		{
 			var elements = _view.MaskWrapper ??= new ObservableCollection<MaskProperties>();
 			elements.Clear();
 			var mask = _view.Mask ?? string.Empty;
@@ -45,7 +54,6 @@ namespace SolmeTix.MaskedEdit
 
 			ResetMaskProperties();
 			_view.DisplayText = Render(false);
-			SetTextFromValue();
 		}
 
 		public void OnMaskTypeChanged()
@@ -510,14 +518,8 @@ namespace SolmeTix.MaskedEdit
 		{
 			var entered = Elements.Where(x => x.IsLiteral != true).Select(x => x.MaskData).ToList();
 			string text = _view.MaskedText;
-			var elements = _view.MaskWrapper ??= new ObservableCollection<MaskProperties>();
-			elements.Clear();
-			var mask = _view.Mask ?? string.Empty;
-			for (int i = 0; i < mask.Length; i++)
-				i = _view.MaskType == MaskType.Regex ? ParseRegex(mask, i, elements) : ParseStandard(mask, i, elements);
-			ResetMaskProperties();
-			_view.DisplayText = Render(false);
-			foreach (var (element, data) in elements.Where(x => x.IsLiteral != true).Zip(entered))
+			ParseMask();
+			foreach (var (element, data) in Elements.Where(x => x.IsLiteral != true).Zip(entered))
 				element.MaskData = data;
 			if (!string.IsNullOrEmpty(text))
 				_view.MaskedText = Render(!_view.IsFocussed && _view.HidePromptOnLeave);

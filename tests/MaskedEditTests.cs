@@ -77,6 +77,7 @@ namespace SolmeTix.MaskedEdit.Tests
 			view.ValueChanged += (s, e) => values.Add(e.Value);
 			view.ValueMaskFormat = format;
 			Type(view, "12");
+			view.ClearFocus();
 			Assert.Equal(expected, view.Value);
 			Assert.Equal(expected, values[^1]);
 		}
@@ -146,7 +147,7 @@ namespace SolmeTix.MaskedEdit.Tests
 			var view = Create("000-000");
 			Assert.Equal("___-___", view.Text);
 			view.HidePromptOnLeave = true;
-			view.ValidationMode = InputValidationMode.LostFocus;
+			Assert.Equal(InputValidationMode.LostFocus, view.ValidationMode);
 			Type(view, "12");
 			view.ClearFocus();
 			Assert.Equal("12 -   ", view.Text);
@@ -187,15 +188,17 @@ namespace SolmeTix.MaskedEdit.Tests
 		public void PasswordCharMasksTextAndDelayRevealsTypedCharacter()
 		{
 			var view = Create("000");
+			view.ValidationMode = InputValidationMode.KeyPress;
 			view.PasswordChar = '*';
 			Type(view, "12");
 			Assert.Equal("**_", view.Text);
 			Assert.Equal("12_", view.Value);
 			view.EnablePasswordDelay = true;
-			view.PasswordDelayDuration = 1;
+			view.PasswordDelayDuration = 1.5;
 			Type(view, "3");
+			Looper.RunPending(1100);
 			Assert.Equal("**3", view.Text);
-			Looper.RunPending(1000);
+			Looper.RunPending(500);
 			Assert.Equal("***", view.Text);
 		}
 
@@ -248,10 +251,20 @@ namespace SolmeTix.MaskedEdit.Tests
 			var view = Create("000");
 			view.ClearButtonVisibility = ClearButtonVisibilityMode.WhileEditing;
 			Type(view, "12");
+			Assert.NotNull(view.GetCompoundDrawables()[2]);
 			view.Layout(0, 0, 100, 40);
-			view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Up, 100 - view.CompoundPaddingRight));
+			view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Up, 10));
+			Assert.Equal("12_", view.Text);
+			view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Up, 90));
 			Assert.Equal("___", view.Text);
 			Assert.Equal(0, view.SelectionStart);
+			Assert.Null(view.GetCompoundDrawables()[2]);
+			var plain = Create(null!);
+			plain.ClearButtonVisibility = ClearButtonVisibilityMode.WhileEditing;
+			Type(plain, "hello");
+			plain.Layout(0, 0, 100, 40);
+			plain.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Up, 90));
+			Assert.Equal(string.Empty, plain.Text);
 		}
 
 		[Fact]
@@ -262,12 +275,14 @@ namespace SolmeTix.MaskedEdit.Tests
 				.Add(Resource.Attribute.maskType, "1")
 				.Add(Resource.Attribute.promptChar, "#")
 				.Add(Resource.Attribute.valueMaskFormat, "3")
+				.Add(Resource.Attribute.validationMode, "1")
 				.Add(Resource.Attribute.errorBorderColor, "#00FF00")
 				.Add(Resource.Attribute.value, "4");
 			var view = new MaskedEdit(_activity, attributes);
 			Assert.Equal(MaskType.Regex, view.MaskType);
 			Assert.Equal('#', view.PromptChar);
 			Assert.Equal(MaskFormat.ExcludePromptAndLiterals, view.ValueMaskFormat);
+			Assert.Equal(InputValidationMode.KeyPress, view.ValidationMode);
 			Assert.Equal(0xFF00FF00u, (uint)(int)view.ErrorBorderColor);
 			Assert.Equal("4", view.Value);
 			Assert.Equal("4#", view.Text);
@@ -279,7 +294,7 @@ namespace SolmeTix.MaskedEdit.Tests
 			var batch = new CompositionBatch();
 			new MaskedEditorModule().RegisterServices(batch);
 			var binder = batch.ResolveController<MaskedEditWithMaskedEditorFrameBinder>();
-			var view = new MaskedEdit(_activity);
+			var view = new MaskedEdit(_activity) { ValidationMode = InputValidationMode.KeyPress };
 			_activity.Window.AddView(view);
 			var frame = new MaskedEditorFrame { Mask = "000", PromptChar = '#', DisplayHint = "code", ReturnKeyType = EditorRequestType.Next, InputType = InputType.Numeric, MaskFormat = MaskFormat.ExcludePromptAndLiterals, Text = "12" };
 			var requests = new List<EditorRequestType>();

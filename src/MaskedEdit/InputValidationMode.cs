@@ -5,7 +5,7 @@ namespace SolmeTix.MaskedEdit
 	/// </summary>
 	public enum InputValidationMode
 	{
-		KeyPress,
-		LostFocus
+		LostFocus,
+		KeyPress
 	}
 }

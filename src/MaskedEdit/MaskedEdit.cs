@@ -717,8 +717,8 @@ public class MaskedEdit : EditText, View.IOnTouchListener
                     }
 
                     this.IsRendered = false;
-                    // The delay in seconds is scaled to milliseconds by 1000 after a cast to long.
-                    handler.PostDelayed(runnable!, 1000 * (long)PasswordDelayDuration);
+                    // The delay in seconds is scaled to milliseconds before the cast to long.
+                    handler.PostDelayed(runnable!, (long)(1000 * PasswordDelayDuration));
                 }
                 else
                 {
@@ -1949,7 +1949,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
 
     Drawable GetCloseButtonDrawable()
     {
-        Drawable? drawable = null;
+        Drawable? drawable = Context!.GetDrawable(Resource.Drawable.maskededit_clear_button);
         return drawable;
     }
 

@@ -1,6 +1,7 @@
 // Stands in for android.content and android.app of the Android API (Mono.Android, not served
-// here): a context with its resources, theme and services, a clipboard that holds text, styled
-// attributes read from an attribute set, an activity with its window, and a dialog builder.
+// here): a context with its resources, drawables, theme and services, a clipboard that holds
+// text, styled attributes read from an attribute set, an activity with its window, and a dialog
+// builder.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,6 +26,12 @@ namespace Android.Content
 		public Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
 
 		public Android.Content.Res.Resources.Theme Theme { get; } = new Android.Content.Res.Resources.Theme();
+
+		/// <summary>Loads the drawable resource with the given id.</summary>
+		public Android.Graphics.Drawables.Drawable? GetDrawable(int id)
+		{
+			return new Android.Graphics.Drawables.Drawable();
+		}
 
 		public object? GetSystemService(string name)
 		{

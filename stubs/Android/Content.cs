@@ -27,7 +27,7 @@ namespace Android.Content
 
 		public Android.Content.Res.Resources.Theme Theme { get; } = new Android.Content.Res.Resources.Theme();
 
-		/// <summary>Loads the drawable resource with the given id.</summary>
+		/// <summary>Gives a blank drawable for a drawable resource id; no art is loaded here.</summary>
 		public Android.Graphics.Drawables.Drawable? GetDrawable(int id)
 		{
 			return new Android.Graphics.Drawables.Drawable();

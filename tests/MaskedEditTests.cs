@@ -187,19 +187,22 @@ namespace SolmeTix.MaskedEdit.Tests
 		[Fact]
 		public void PasswordCharMasksTextAndDelayRevealsTypedCharacter()
 		{
-			var view = Create("000");
+			var view = Create("0000");
 			view.ValidationMode = InputValidationMode.KeyPress;
 			view.PasswordChar = '*';
 			Type(view, "12");
-			Assert.Equal("**_", view.Text);
-			Assert.Equal("12_", view.Value);
+			Assert.Equal("**__", view.Text);
+			Assert.Equal("12__", view.Value);
 			view.EnablePasswordDelay = true;
 			view.PasswordDelayDuration = 1.5;
 			Type(view, "3");
 			Looper.RunPending(1100);
-			Assert.Equal("**3", view.Text);
+			Assert.Equal("**3_", view.Text);
+			Type(view, "4");
 			Looper.RunPending(500);
-			Assert.Equal("***", view.Text);
+			Assert.Equal("***4", view.Text);
+			Looper.RunPending(1000);
+			Assert.Equal("****", view.Text);
 		}
 
 		[Fact]
@@ -314,6 +317,8 @@ namespace SolmeTix.MaskedEdit.Tests
 			Assert.Equal("123", frame.Text);
 			view.OnEditorAction(ImeAction.Done);
 			Assert.Equal(new[] { EditorRequestType.Next }, requests);
+			frame.ReturnKeyType = EditorRequestType.Previous;
+			Assert.Equal(ImeAction.Previous, view.ImeOptions);
 			frame.InputType = InputType.Password;
 			Assert.Equal(InputTypes.ClassText | InputTypes.TextVariationPassword, view.InputType);
 

@@ -667,6 +667,13 @@ public class MaskedEdit : EditText, View.IOnTouchListener
                         CharPosition = typedText.Length - 1;
                     }
 
+                    // The callback still pending for the previous character is cancelled first.
+                    if (handler != null)
+                    {
+                        handler.RemoveCallbacks(runnable);
+                        handler = null;
+                    }
+
                     // Runs after the delay: it replaces the character at CharPosition with
                     // PasswordChar, writes the text and puts the caret after it. IsRendered stays
                     // set so TextChanged ignores this write.
@@ -691,12 +698,6 @@ public class MaskedEdit : EditText, View.IOnTouchListener
 
                         this.IsRendered = false;
                     });
-                    if (handler != null)
-                    {
-                        handler.RemoveCallbacks(runnable);
-                        handler = null;
-                    }
-
                     if (handler == null)
                     {
                         // A new Handler is made for each typed character. The view then briefly

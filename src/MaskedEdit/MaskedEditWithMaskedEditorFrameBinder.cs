@@ -79,8 +79,7 @@ namespace SolmeTix.MaskedEdit
 					View.ImeOptions = Android.Views.InputMethods.ImeAction.Send;
 					break;
 				case EditorRequestType.Previous:
-					// Previous has no matching keyboard action, so it falls back to Unspecified.
-					View.ImeOptions = Android.Views.InputMethods.ImeAction.Unspecified;
+					View.ImeOptions = Android.Views.InputMethods.ImeAction.Previous;
 					break;
 				case EditorRequestType.Go:
 					View.ImeOptions = Android.Views.InputMethods.ImeAction.Go;

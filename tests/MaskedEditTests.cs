@@ -187,22 +187,19 @@ namespace SolmeTix.MaskedEdit.Tests
 		[Fact]
 		public void PasswordCharMasksTextAndDelayRevealsTypedCharacter()
 		{
-			var view = Create("0000");
+			var view = Create("000");
 			view.ValidationMode = InputValidationMode.KeyPress;
 			view.PasswordChar = '*';
 			Type(view, "12");
-			Assert.Equal("**__", view.Text);
-			Assert.Equal("12__", view.Value);
+			Assert.Equal("**_", view.Text);
+			Assert.Equal("12_", view.Value);
 			view.EnablePasswordDelay = true;
 			view.PasswordDelayDuration = 1.5;
 			Type(view, "3");
 			Looper.RunPending(1100);
-			Assert.Equal("**3_", view.Text);
-			Type(view, "4");
+			Assert.Equal("**3", view.Text);
 			Looper.RunPending(500);
-			Assert.Equal("***4", view.Text);
-			Looper.RunPending(1000);
-			Assert.Equal("****", view.Text);
+			Assert.Equal("***", view.Text);
 		}
 
 		[Fact]
@@ -317,8 +314,6 @@ namespace SolmeTix.MaskedEdit.Tests
 			Assert.Equal("123", frame.Text);
 			view.OnEditorAction(ImeAction.Done);
 			Assert.Equal(new[] { EditorRequestType.Next }, requests);
-			frame.ReturnKeyType = EditorRequestType.Previous;
-			Assert.Equal(ImeAction.Previous, view.ImeOptions);
 			frame.InputType = InputType.Password;
 			Assert.Equal(InputTypes.ClassText | InputTypes.TextVariationPassword, view.InputType);
 

@@ -680,7 +680,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
                     runnable = new Java.Lang.Runnable(() =>
                     {
                         this.IsRendered = true;
-                        if (CharPosition <= (maskedText.Length - 1) && maskedText.ToCharArray()[CharPosition] != PasswordChar)
+                        if (CharPosition <= (maskedText.Length - 1) && maskedText[CharPosition] != PasswordChar)
                         {
                             var result = maskedText.Remove(CharPosition, 1).Insert(CharPosition, PasswordChar.ToString());
                             this.maskedText = result;
@@ -710,7 +710,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
                             typedText = typedText.Remove(CharPosition, 1);
                         }
 
-                        this.Text = typedText.Insert(CharPosition, typedString.ToCharArray()[CharPosition].ToString());
+                        this.Text = typedText.Insert(CharPosition, typedString[CharPosition].ToString());
                         if (CharPosition < maskedText.Length)
                         {
                             this.SetSelection(CharPosition + 1);
@@ -803,8 +803,8 @@ public class MaskedEdit : EditText, View.IOnTouchListener
     }
 
     /// <summary>
-    /// Handles context-menu actions by id. Ids other than 16908322 go to the base handler when
-    /// CutCopyMaskFormat is IncludePromptAndLiterals, and 16908319 always does. The other ids are
+    /// Handles context-menu actions by id. Ids other than Paste go to the base handler when
+    /// CutCopyMaskFormat is IncludePromptAndLiterals, and SelectAll always does. The other ids are
     /// handled below with the clipboard.
     /// </summary>
     public override bool OnTextContextMenuItem(int id)
@@ -812,15 +812,15 @@ public class MaskedEdit : EditText, View.IOnTouchListener
         var start = this.SelectionStart;
         var end = this.SelectionEnd;
         bool selectedMenuItem = false;
-        if (CutCopyMaskFormat == MaskFormat.IncludePromptAndLiterals && id != 16908322 || id == 16908319)
+        if (CutCopyMaskFormat == MaskFormat.IncludePromptAndLiterals && id != Android.Resource.Id.Paste || id == Android.Resource.Id.SelectAll)
         {
-            return (selectedMenuItem = base.OnTextContextMenuItem(id));
+            return base.OnTextContextMenuItem(id);
         }
         var clipboard = (Android.Content.ClipboardManager?)Context!.GetSystemService(Context.ClipboardService);
         switch (id)
         {
-            case 16908320:
-            case 16908321:
+            case Android.Resource.Id.Cut:
+            case Android.Resource.Id.Copy:
                 // The helper's formatted content is computed before the base handler runs and may
                 // change the text and selection. When a mask exists, that content then replaces
                 // what the base handler put on the clipboard.
@@ -832,7 +832,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
                 }
 
                 break;
-            case 16908322:
+            case Android.Resource.Id.Paste:
                 if (clipboard != null && !string.IsNullOrEmpty(clipboard.Text))
                 {
                     if (!string.IsNullOrEmpty(Mask))
@@ -870,7 +870,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
     {
         if (e!.Action == MotionEventActions.Up)
         {
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 // GetX is relative to the view, so Left is added to compare it with the view's
                 // Right and Left edges.
@@ -1102,7 +1102,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
                 {
                     // The keyboard is forced open only on older platforms or when hint and text
                     // styling differ.
-                    if ((int)Build.VERSION.SdkInt < 21 || (hintTextSize != textDefaultSize) || textTypeface != Typeface.Default || hintTypeface != Typeface.Default)
+                    if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop || (hintTextSize != textDefaultSize) || textTypeface != Typeface.Default || hintTypeface != Typeface.Default)
                     {
                         window.SetSoftInputMode(SoftInput.StateVisible);
                         inputManager!.ShowSoftInput(this, ShowFlags.Implicit);
@@ -1135,8 +1135,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
                     int index = -1;
                     if (MaskType == MaskType.Regex)
                     {
-                        string maskText = Text!;
-                        foreach (var c in maskText)
+                        foreach (var c in Text!)
                         {
                             if (c == PromptChar)
                             {
@@ -1194,7 +1193,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
                     // With Next as the IME action, the keyboard stays open on older platforms or
                     // with different hint and text sizes. Otherwise it is hidden unless an editor
                     // action moved focus.
-                    if (ImeOptions == ImeAction.Next && ((int)Build.VERSION.SdkInt < 21 || (hintTextSize != textDefaultSize)))
+                    if (ImeOptions == ImeAction.Next && (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop || (hintTextSize != textDefaultSize)))
                     {
                         inputManager!.ShowSoftInput(this, ShowFlags.Implicit);
                     }
@@ -1261,7 +1260,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
         {
             // Runs even when the focus work above was skipped. It sets the caret limit used by the
             // CursorPosition setter.
-            lastCharIndex = Value != null ? Value.ToString()!.Length : 0;
+            lastCharIndex = Value != null ? Value.Length : 0;
             isFirstResponder = false;
         }
     }
@@ -1427,7 +1426,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
             InputType = InputTypes.TextVariationPassword;
         }
 
-        if ((int)Build.VERSION.SdkInt >= 19)
+        if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
         {
             Background = drawable;
         }
@@ -1457,7 +1456,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
         cutCopyMaskFormat = (MaskFormat)options.GetInt(Resource.Styleable.MaskedEdit_cutCopyMaskFormat, (int)cutCopyMaskFormat);
         BorderColor = options.GetColor(Resource.Styleable.MaskedEdit_borderColor, (int)this.borderColor);
         ErrorBorderColor = options.GetColor(Resource.Styleable.MaskedEdit_errorBorderColor, (int)errorBorderColor);
-        FindTypefaceForHint(options.GetInt(Resource.Styleable.MaskedEdit_hintTypeface, (int)0));
+        FindTypefaceForHint(options.GetInt(Resource.Styleable.MaskedEdit_hintTypeface, 0));
         if (!string.IsNullOrEmpty(options.GetString(Resource.Styleable.MaskedEdit_culture)))
         {
             try
@@ -1510,8 +1509,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
         {
             for (int i = len; i >= -1; i--)
             {
-                int decreasingvalue = i;
-                maskHelper!.BackSpace(i + 1, decreasingvalue);
+                maskHelper!.BackSpace(i + 1, i);
             }
         }
 
@@ -1550,7 +1548,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
         this.IsRendered = true;
         this.CharPosition = displayText.Length - 1;
         MaskedText = displayText;
-        typedString = Value?.ToString();
+        typedString = Value;
         maskHelper!.ResetMaskProperties();
         maskHelper.SetTextFromValue();
         maskHelper.OnHidePromptOnLeave();
@@ -1950,8 +1948,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
 
     Drawable GetCloseButtonDrawable()
     {
-        Drawable? drawable = Context!.GetDrawable(Resource.Drawable.maskededit_clear_button);
-        return drawable;
+        return Context!.GetDrawable(Resource.Drawable.maskededit_clear_button);
     }
 
     /// <summary>
@@ -1962,7 +1959,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
     /// </summary>
     void AddorRemoveClearButtonToView()
     {
-        if ((int)Build.VERSION.SdkInt >= 21)
+        if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
         {
             if (!this.IsFocused)
             {

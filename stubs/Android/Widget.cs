@@ -1,6 +1,7 @@
 // Stands in for android.widget of the Android API (Mono.Android, not served here): a TextView and
 // EditText whose buffer, selection, filters, watchers, editor actions and context menu behave as
-// on a device when text is set or edited through the API. Only the members that src/ calls.
+// on a device when text is set or edited through the API, and the android.R.id values of the
+// context menu. Only the members that src/ calls.
 using System;
 using System.Linq;
 using System.Text;
@@ -131,17 +132,17 @@ namespace Android.Widget
 			int end = Math.Max(SelectionStart, SelectionEnd);
 			switch (id)
 			{
-				case 16908319:
+				case Resource.Id.SelectAll:
 					SetSelectionCore(0, _buffer.Length);
 					return true;
-				case 16908320:
+				case Resource.Id.Cut:
 					clipboard!.Text = _buffer.ToString(start, end - start);
 					_editable.Delete(start, end);
 					return true;
-				case 16908321:
+				case Resource.Id.Copy:
 					clipboard!.Text = _buffer.ToString(start, end - start);
 					return true;
-				case 16908322:
+				case Resource.Id.Paste:
 					_editable.Replace(start, end, clipboard?.Text ?? string.Empty);
 					return true;
 			}
@@ -278,5 +279,20 @@ namespace Android.Widget
 		public void SetSelection(int index) => SetSelectionCore(index, index);
 
 		public void SetSelection(int start, int stop) => SetSelectionCore(start, stop);
+	}
+}
+
+namespace Android
+{
+	public static class Resource
+	{
+		/// <summary>The android.R.id values of the text context menu.</summary>
+		public static class Id
+		{
+			public const int SelectAll = 16908319;
+			public const int Cut = 16908320;
+			public const int Copy = 16908321;
+			public const int Paste = 16908322;
+		}
 	}
 }

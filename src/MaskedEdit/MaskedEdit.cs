@@ -18,8 +18,6 @@ using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.InputMethodServices;
-using Android.Media;
 using Android.OS;
 using Android.Runtime;
 using Android.Text;

@@ -285,19 +285,3 @@ namespace Android.Views.InputMethods
 		}
 	}
 }
-
-namespace Android.InputMethodServices
-{
-	/// <summary>The input method service; src/ names its namespace only.</summary>
-	public abstract class InputMethodService : Java.Lang.Object
-	{
-	}
-}
-
-namespace Android.Media
-{
-	/// <summary>The audio manager; src/ names its namespace only.</summary>
-	public abstract class AudioManager : Java.Lang.Object
-	{
-	}
-}

@@ -98,7 +98,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
     /// Start index of the latest text change, used by the password-delay path to clamp CharPosition
     /// to the last character when the change began at or past the end.
     /// </summary>
-    int range = 0;
+    int changeStart = 0;
     bool textSetOnFocus;
     /// <summary>
     /// Full text reported by the latest TextChanged; the password-delay path reads the typed
@@ -660,7 +660,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
                 if (EnablePasswordDelay && PasswordChar != 0 && !string.IsNullOrEmpty(value) && !isClearButtonPressed && !isbackPressed && !textSetOnFocus && isTextValidatedMask && !isWrongText && !string.IsNullOrEmpty(typedString))
                 {
                     var typedText = value!;
-                    if (range >= typedText.Length)
+                    if (changeStart >= typedText.Length)
                     {
                         CharPosition = typedText.Length - 1;
                     }
@@ -2085,7 +2085,7 @@ public class MaskedEdit : EditText, View.IOnTouchListener
             if (EnablePasswordDelay && !textSetOnFocus)
             {
                 isTextValidatedMask = true;
-                range = e.Start;
+                changeStart = e.Start;
                 this.UpdateTextChanged(typedString, e.BeforeCount, e.AfterCount, e.Start);
                 IsValueUpdate = true;
             }

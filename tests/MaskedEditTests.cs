@@ -14,8 +14,6 @@ namespace SolmeTix.MaskedEdit.Tests
 {
 	public class MaskedEditTests
 	{
-		private const int Cut = 16908320, Copy = 16908321, Paste = 16908322;
-
 		private readonly Activity _activity = new Activity();
 
 		private MaskedEdit Create(string mask, MaskType type = MaskType.Standard)
@@ -119,14 +117,14 @@ namespace SolmeTix.MaskedEdit.Tests
 			Type(view, "123456");
 			view.CutCopyMaskFormat = MaskFormat.ExcludePromptAndLiterals;
 			view.SetSelection(0, 5);
-			view.OnTextContextMenuItem(Copy);
+			view.OnTextContextMenuItem(Android.Resource.Id.Copy);
 			Assert.Equal("123", clipboard.Text);
 			view.SetSelection(6, 9);
-			view.OnTextContextMenuItem(Cut);
+			view.OnTextContextMenuItem(Android.Resource.Id.Cut);
 			Assert.Equal("456", clipboard.Text);
 			Assert.Equal("(123) ___", view.Text);
 			clipboard.Text = "(987) 65";
-			view.OnTextContextMenuItem(Paste);
+			view.OnTextContextMenuItem(Android.Resource.Id.Paste);
 			Assert.Equal("(987) 65_", view.Text);
 			Assert.Equal("(987) 65_", view.Value);
 		}
@@ -137,7 +135,7 @@ namespace SolmeTix.MaskedEdit.Tests
 			var view = Create("+1 (000) 000-0000");
 			view.ControlInputType = InputType.PhoneNumeric;
 			((ClipboardManager)_activity.GetSystemService(Context.ClipboardService)!).Text = "+1 555.123.4567";
-			view.OnTextContextMenuItem(Paste);
+			view.OnTextContextMenuItem(Android.Resource.Id.Paste);
 			Assert.Equal("+1 (555) 123-4567", view.Text);
 		}
 
